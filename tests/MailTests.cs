@@ -125,7 +125,7 @@ namespace SimpleLogger.Tests{
 				Assert.Contains("To: a@example.com", mail);
 				Assert.Equal("[警告] ディスク残量わずか (server1)", Uri.UnescapeDataString(subject.Replace('=', '%')));
 				Assert.EndsWith(" [警告] ディスク残量わずか", Encoding.UTF8.GetString(Convert.FromBase64String(body)));
-				Assert.Equal(1, find<ListBox>(main, "_LogList").Items.Count);
+				Assert.Single(find<ListBox>(main, "_LogList").Items);
 				main.Close();
 			}
 		}
