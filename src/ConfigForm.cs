@@ -261,18 +261,19 @@ namespace SimpleLogger{
 			}
 		}
 
-		private void _AddButton_Click(object sender, EventArgs e){
+		private void openSendForm(int index,MailInfo info){
 			SendForm form = new SendForm();
-			form.setServiceList(_MailInfos.Count, MainForm.Services, new MailInfo(), this);
+			form.setServiceList(index, MainForm.Services, info, this);
 			form.Show(this);
+		}
+
+		private void _AddButton_Click(object sender, EventArgs e){
+			openSendForm(_MailInfos.Count, new MailInfo());
 		}
 
 		private void _EditButton_Click(object sender, EventArgs e){
 			int index = _MailList.SelectedIndex;
-			if(index < 0)return;
-			SendForm form = new SendForm();
-			form.setServiceList(index, MainForm.Services, _MailInfos[index], this);
-			form.Show(this);
+			if(index >= 0)openSendForm(index, _MailInfos[index]);
 		}
 
 		private void _OKButton_Click(object sender, EventArgs e){

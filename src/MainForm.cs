@@ -202,9 +202,10 @@ namespace SimpleLogger{
 			string line = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + " [" + Services[index] + "] " + _ContentText.Text;
 			_LogList.Items.Add(line);
 			foreach(MailInfo info in _MailInfos) {
-				if(!info.getEnable(index) || info.getAddress() == "")continue;
+				string address = info.getAddress();
+				if(!info.getEnable(index) || address == "")continue;
 				Mail mail = new Mail();
-				mail.SendTo = info.getAddress();
+				mail.SendTo = address;
 				mail.Content = line;
 				mail.Title = "";
 				if(info.IncludeFunction)mail.Title += "[" + Services[index] + "] ";
