@@ -154,9 +154,9 @@ namespace SimpleLogger{
 			Setting setting = new Setting();
 			if(File.Exists(_Path + "setting.xml")) {
 				XmlSerializer serializer = new XmlSerializer(typeof(Setting));
-				FileStream fs = new FileStream(_Path + "setting.xml",FileMode.Open);
-				setting = (Setting)serializer.Deserialize(fs);
-				fs.Close();
+				using(FileStream fs = new FileStream(_Path + "setting.xml",FileMode.Open)) {
+					setting = (Setting)serializer.Deserialize(fs);
+				}
 			}
 			_MailManager.Address = setting.Address;
 			_MailManager.Smtp = setting.Smtp;

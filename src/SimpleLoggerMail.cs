@@ -143,16 +143,17 @@ namespace SimpleLogger{
 					// Removed before sending. On failure it goes to the end of the queue, behind
 					// mails queued later.
 					_MailStack.RemoveAt(0);
-					MailMessage msg = new MailMessage(_MailAdd,mail.SendTo,mail.Title,mail.Content);
-					msg.IsBodyHtml = mail.isHTML;
-					SmtpClient c = new SmtpClient(_MailSmtp);
-					c.EnableSsl = _MailSSL;
-					c.Port = _MailPort;
-					if(!string.IsNullOrEmpty(_MailPassword)) {
-						c.Credentials = new NetworkCredential(_MailAdd,_MailPassword);
-					}
 					try {
-						c.Send(msg);
+						using(MailMessage msg = new MailMessage(_MailAdd,mail.SendTo,mail.Title,mail.Content))
+						using(SmtpClient c = new SmtpClient(_MailSmtp)) {
+							msg.IsBodyHtml = mail.isHTML;
+							c.EnableSsl = _MailSSL;
+							c.Port = _MailPort;
+							if(!string.IsNullOrEmpty(_MailPassword)) {
+								c.Credentials = new NetworkCredential(_MailAdd,_MailPassword);
+							}
+							c.Send(msg);
+						}
 						updateViewer();
 						// Only consecutive failures count toward the limit of three.
 						_ErrorCount = 0;
@@ -190,10 +191,10 @@ namespace SimpleLogger{
 			// path is joined directly to the file name, so it must end with a directory separator.
 			if(File.Exists(path + "leftmails.xml")) {
 				XmlSerializer serializer = new XmlSerializer(typeof(List<Mail>));
-				FileStream fs = new FileStream(path + "leftmails.xml",FileMode.Open);
-				// Replaces any mail already queued in memory.
-				_MailStack = (List<Mail>)serializer.Deserialize(fs);
-				fs.Close();
+				using(FileStream fs = new FileStream(path + "leftmails.xml",FileMode.Open)) {
+					// Replaces any mail already queued in memory.
+					_MailStack = (List<Mail>)serializer.Deserialize(fs);
+				}
 				// Deleted after reading so the same mails are not loaded twice.
 				File.Delete(path + "leftmails.xml");
 				setTimer();

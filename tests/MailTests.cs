@@ -108,6 +108,7 @@ namespace SimpleLogger.Tests{
 			using(Smtpd smtpd = new Smtpd()){
 				MainForm main = start();
 				pointAt(main, smtpd.Port);
+				main.MailInfos.Add(destination("not-an-address", 1));
 				MailInfo info = destination("a@example.com", 1);
 				info.IncludeFunction = true;
 				info.IncludeContent = true;
@@ -117,8 +118,9 @@ namespace SimpleLogger.Tests{
 				main.MailInfos.Add(destination("", 1));
 				record(main, 1, "ディスク残量わずか");
 
-				Assert.Single(main.MailManager.MailStack);
-				Assert.True(waitFor(() => smtpd.Mails.Length == 1 && main.MailManager.MailStack.Count == 0, 10000));
+				Assert.Equal(2, main.MailManager.MailStack.Count);
+				Assert.True(waitFor(() => smtpd.Mails.Length == 1 && main.MailManager.MailStack.Count == 1, 10000));
+				Assert.Equal("not-an-address", main.MailManager.MailStack[0].SendTo);
 				string mail = smtpd.Mails[0];
 				string subject = Regex.Match(mail, @"Subject: =\?utf-8\?Q\?(.*)\?=").Groups[1].Value;
 				string body = Regex.Split(mail, @"\r?\n\r?\n")[1];
